@@ -33,6 +33,7 @@ namespace SytaTia
             string logs = Path.Combine(temp, "logs");
             string output = options.OutputDirectory ?? Environment.GetFolderPath(Environment.SpecialFolder.Desktop);
             string zip = Path.Combine(output, "IxtelinLogs-" + DateTime.Now.ToString("yyyyMMdd-HHmmss") + ".zip");
+            bool zipCreated = false;
             try
             {
                 progress?.Report(Strings.CollectingStatus);
@@ -52,6 +53,7 @@ namespace SytaTia
                 Directory.CreateDirectory(output);
                 using (var archive = ZipFile.Open(zip, ZipArchiveMode.Create))
                 {
+                    zipCreated = true;
                     foreach (string file in Directory.GetFiles(logs, "*", SearchOption.AllDirectories))
                     {
                         token.ThrowIfCancellationRequested();
@@ -64,7 +66,7 @@ namespace SytaTia
             }
             catch
             {
-                if (File.Exists(zip))
+                if (zipCreated)
                     File.Delete(zip);
                 throw;
             }
