@@ -12,9 +12,7 @@ namespace SytaTia.Controls
 
         private void WindowBar_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            Window window = Window.GetWindow(this);
-
-            window?.DragMove();
+            Window.GetWindow(this)?.DragMove();
         }
 
         private void CloseButton_Click(object sender, RoutedEventArgs e)
