@@ -8,12 +8,12 @@ namespace SytaTia
         public bool ShowHelp;
         public bool ShowVersion;
         public bool CheckUpdate;
-        public bool Collect;            // create a zip automatically and exit (no DDI GUI)
+        public bool Collect;            // create a zip automatically and exit (no GUI)
         public string OutputDirectory;  // optional override for the zip destination
         public bool IncludeThx;              // THX / audio-stack diagnostics (only collected with --thx)
-        public bool IncludeMappings = false; // device-mappings / app-profile diagnostics
+        public bool IncludeMappings;         // device-mappings / app-profile diagnostics
 
-        // -date yyyy-MM-dd / -time HH:mm - the issue/report date & approximate time.
+        // --date yyyy-MM-dd / --time HH:mm - the issue/report date & approximate time.
         // They default to the system clock when not given.
         public System.DateTime IssueDate = System.DateTime.Today;
         public int Hour   = System.DateTime.Now.Hour;
